@@ -113,6 +113,21 @@ namespace AlohaSettingAppli.Common
         public static string[] ComList = null;
 
         /// <summary>
+        /// シミュレータ(TESTポート)の端末番号（アロハ端末は0～7）
+        /// </summary>
+        public const int CUSTOM_COMNUM = 8;
+
+        /// <summary>
+        /// コールバックイベントID（AlohaDllWrapper.CallbackEventNoに合わせる）
+        /// </summary>
+        public enum NofityCallbackEventID
+        {
+            EVENT_RECEIVE_TELNO   = 1,    // 外線相手番号受信
+            EVENT_RECEIVE_OFFHOOK = 2,    // 親機オフフック
+            EVENT_RECEIVE_ONHOOK  = 3     // 親機オンフック
+        }
+
+        /// <summary>
         /// REQコマンド用
         /// </summary>
         public enum CustomCommandID

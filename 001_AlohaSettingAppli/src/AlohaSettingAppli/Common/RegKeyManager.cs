@@ -81,7 +81,7 @@ namespace AlohaSettingAppli.Common
                         // The key is validated against the stored start date; openDays becomes the
                         // days figure passed to the caller.
                         R.ResultCode result =
-                            dec.ValidatPkey(regResult, pdate, out int openDays);
+                            (R.ResultCode)dec.ValidatPkey(regResult, pdate, out int openDays);
 
                         logger.Info("プロダクトキー読込を終了します。");
 

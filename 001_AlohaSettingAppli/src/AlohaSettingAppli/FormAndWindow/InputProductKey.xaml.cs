@@ -108,9 +108,8 @@ namespace AlohaSettingAppli.FormAndWindow
             }
             RegKeyManager regKeyManager = new RegKeyManager();
             R.ResultCode resultCode = regKeyManager.WriteProductKey(key);
-            // Here only RegularVersion counts as success. Every other code gets the generic error;
-            // the per-result messages live in CallBackWriteProductKey.
-            if (resultCode != R.ResultCode.RegularVersion)
+            // regpkey.exeが起動・終了できればComplete。判定結果はソケット経由でCallBackWriteProductKeyに届く。
+            if (resultCode != R.ResultCode.Complete)
             {
                 MessageBox.Show(R.PkeyErrorRegpkey, "エラー", MessageBoxButton.OK, MessageBoxImage.Stop);
             }

@@ -657,6 +657,9 @@ namespace AlohaSettingAppli.FormAndWindow
             //デザイナ
             InitializeComponent();
 
+            //毎日の時刻合わせ・出力ファイルクリーニングを開始
+            timSync.Start();
+
             isOpenPkeyWindow = false;
 
             #region アイコン表示部分
@@ -1097,7 +1100,7 @@ namespace AlohaSettingAppli.FormAndWindow
             }
 
             //認証成功しているとき
-            if (R.AuthState == R.Authtype.R || R.AuthState == R.Authtype.Trial)
+            if (R.AuthState == R.Authtype.Auth || R.AuthState == R.Authtype.Trial)
             {
                 //プロダクトキー入力画面を未表示の場合かつ設定画面を表示していない場合
                 if (optWnd == null || !isOpenPkeyWindow)
@@ -1196,7 +1199,7 @@ namespace AlohaSettingAppli.FormAndWindow
             pkeyWnd = null;
 
             //起動後一回目
-            if (R.AuthState == R.Authtype.R && R.BeforStartUpSetting||
+            if (R.AuthState == R.Authtype.Auth && R.BeforStartUpSetting||
                  R.AuthState == R.Authtype.Trial && R.BeforStartUpSetting)
             {
                 //携帯用クライアントを使用するかつ出力ファイルが存在する
@@ -1789,7 +1792,7 @@ namespace AlohaSettingAppli.FormAndWindow
             logger.Debug("起動時接続処理処理を開始します。");
             ConnectionResult result = new ConnectionResult();
 
-            if (R.AuthState != R.Authtype.R && R.AuthState != R.Authtype.Trial)//有効なプロダクトキーを入力させてから接続する
+            if (R.AuthState != R.Authtype.Auth && R.AuthState != R.Authtype.Trial)//有効なプロダクトキーを入力させてから接続する
             {
                 logger.Debug("起動時接続処理処理：認証状態が不正な為処理を中断します。");
                 conRes = result;
@@ -2233,7 +2236,7 @@ namespace AlohaSettingAppli.FormAndWindow
                     delegateObject = AlohaCallback;
                 }
                 logger.Debug("COM番号指定での接続処理を実行します。");
-                nUnit = Aloha_SetupPort(com, delegateObject, 0);
+                nUnit = Aloha_SetupPort(com, delegateObject, IntPtr.Zero);
             }
             catch (Exception e)
             {
