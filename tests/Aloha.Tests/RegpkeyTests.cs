@@ -113,9 +113,18 @@ namespace Aloha.Tests
         }
 
         [Fact]
-        public void UnknownFirstArgument_FirstArgError()
+        public void Write_NothingListening_UnexpectedError()
         {
-            var (lines, code) = Run("-x");
+            var (_, code) = Run("-w ABCDEFGHIJKLMNOPQRST");
+            Assert.Equal(99, code);
+        }
+
+        [Theory]
+        [InlineData("-x")]
+        [InlineData("")]
+        public void UnknownOrMissingFirstArgument_FirstArgError(string args)
+        {
+            var (lines, code) = Run(args);
             Assert.Equal("91", lines[0]);
             Assert.Equal(99, code);
         }

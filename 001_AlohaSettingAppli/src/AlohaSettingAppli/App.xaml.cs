@@ -113,8 +113,9 @@ namespace AlohaSettingAppli
             try
             {
                 XmlConfigurator.Configure(new FileInfo(AppDomain.CurrentDomain.BaseDirectory + "SettingAppliLog.config"));
-                // Runs one cleanup at start; the daily timer is not armed here.
+                // 起動時に一度掃除し、以後は毎日の掃除タイマーで掃除する
                 RollingFileAppenderClean.DateClean();
+                RollingFileAppenderClean.DateCleanTimer();
                 logger = LogManager.GetLogger("Default");
                 logger.Info("アロハCTIエンジンⅡを開始しました。");
             }

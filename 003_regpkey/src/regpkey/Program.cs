@@ -60,14 +60,12 @@ namespace regpkey
             catch
             {
             }
-            // A missing first argument makes args[0] throw IndexOutOfRangeException outside any
-            // try block.
             logger.Info("regpkeyを起動しました。");
 
             // ***
             //   処理開始
             // ***
-            if (args[0] == "-r")
+            if (args.Length > 0 && args[0] == "-r")
             {
                 // プロダクトキーを読込み、判定する
                 logger.Info("プロダクトキー読込を開始します。");
@@ -129,7 +127,7 @@ namespace regpkey
                     return PkeyResults.ResultCode.UnexpectedError.GetHashCode();  // 予期しないエラー
                 }
             }
-            else if (args[0] == "-w")
+            else if (args.Length > 0 && args[0] == "-w")
             {
                 // プロダクトキーを書き込む
                 logger.Info("プロダクトキー登録を開始します。");
@@ -141,9 +139,7 @@ namespace regpkey
                 {
                     // 登録で呼ばれたのか確認用にTCP通信を開始
                     tcpClient = new TcpClient();
-                    // The connection is made before the arguments are checked. If nothing listens
-                    // on the local port, Connect throws, tcpClient is already non-null, and the
-                    // catch then tries to Send on a socket that never connected.
+                    // 待ち受けがなければ Connect が例外を投げ、catch で予期しないエラーを返す
                     tcpClient.Connect(host, port);
 
                     // プロダクトキーバリデーションチェック
@@ -223,9 +219,8 @@ namespace regpkey
                 catch (Exception ex)
                 {
                     logger.Error("プロダクトキー登録に失敗しました。", ex);
-                    // The exit code is Complete whenever a socket object exists, even if the
-                    // failure came from Connect itself.
-                    if (tcpClient != null)
+                    // 接続済みのときだけ結果を送信して正常終了、未接続なら予期しないエラー
+                    if (tcpClient != null && tcpClient.Connected)
                     {
                         tcpClient.Client.Send(Encoding.GetEncoding("UTF-8").GetBytes(PkeyResults.ResultCode.InvalidKey.GetHashCode().ToString()));
                         Thread.Sleep(3000);
@@ -234,7 +229,7 @@ namespace regpkey
                     return PkeyResults.ResultCode.UnexpectedError.GetHashCode();  // 予期しないエラー
                 }
             }
-            else if (args[0] == "-d")
+            else if (args.Length > 0 && args[0] == "-d")
             {
                 // プロダクトキー登録日読込（現在は認識のみ、動作はしない）
                 logger.Info("プロダクトキー登録日読込を開始します。");

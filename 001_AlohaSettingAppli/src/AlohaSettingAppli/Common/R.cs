@@ -168,11 +168,7 @@ namespace AlohaSettingAppli.Common
             /// </summary>
             ExecuteError = 90,
             FirstArgError = 91,
-            /// <summary>
-            /// FirstArgError and SecondArgError share 91, so these two results cannot be told apart
-            /// by value or by a switch.
-            /// </summary>
-            SecondArgError = 91,
+            SecondArgError = 92,
             RegWriteError = 95,
             UnexpectedError = 99,
         }
