@@ -24,6 +24,12 @@ namespace AlohaTellSimulator
       private MainWindow outClass;
 
       /// <summary>
+      /// GDIオブジェクトの解放
+      /// </summary>
+      [System.Runtime.InteropServices.DllImport("gdi32.dll")]
+      private static extern bool DeleteObject(System.IntPtr hObject);
+
+      /// <summary>
       /// The window must not be null; every handled reply reaches it through outClass.
       /// </summary>
       public Callback(MainWindow outer)
@@ -96,25 +102,31 @@ namespace AlohaTellSimulator
                {
                   outClass.lblConnect.Dispatcher.Invoke(
                                    () => outClass.lblConnect.Visibility = System.Windows.Visibility.Hidden);
-                  // One bitmap handle is shared by both arrows, so both show the same grey image.
-                  System.IntPtr hIcon = Properties.Resources._112_RightArrowShort_Grey.ToBitmap().GetHbitmap();
-                  // Unlike the label, these controls are set directly rather than through the
-                  // Dispatcher, so this assumes the callback already runs on the UI thread.
-                  outClass.imgCallArrow.Source = System.Windows.Interop.Imaging.CreateBitmapSourceFromHBitmap(
-                                                                     hIcon, 
-                                                                     System.IntPtr.Zero, 
-                                                                     System.Windows.Int32Rect.Empty, 
-                                                                     System.Windows.Media.Imaging.BitmapSizeOptions.FromEmptyOptions());
-                  outClass.imgOffHookArrow.Source = System.Windows.Interop.Imaging.CreateBitmapSourceFromHBitmap(
-                                                                     hIcon, 
-                                                                     System.IntPtr.Zero, 
-                                                                     System.Windows.Int32Rect.Empty,
-                                                                     System.Windows.Media.Imaging.BitmapSizeOptions.FromEmptyOptions());
-                  // Resets the call button caption and disables both hook buttons, returning the
-                  // window to its pre-call state.
-                  outClass.btnCall.Content = "発信開始";
-                  outClass.btnOffFook.IsEnabled = false;
-                  outClass.btnOnFook.IsEnabled = false;
+                  // 画面の部品はUIスレッドでしか触れないため、Dispatcher経由で戻す
+                  outClass.Dispatcher.Invoke(() =>
+                  {
+                     // One bitmap handle is shared by both arrows, so both show the same grey image.
+                     System.Drawing.Bitmap bitmap = Properties.Resources._112_RightArrowShort_Grey.ToBitmap();
+                     System.IntPtr hIcon = bitmap.GetHbitmap();
+                     outClass.imgCallArrow.Source = System.Windows.Interop.Imaging.CreateBitmapSourceFromHBitmap(
+                                                                        hIcon, 
+                                                                        System.IntPtr.Zero, 
+                                                                        System.Windows.Int32Rect.Empty, 
+                                                                        System.Windows.Media.Imaging.BitmapSizeOptions.FromEmptyOptions());
+                     outClass.imgOffHookArrow.Source = System.Windows.Interop.Imaging.CreateBitmapSourceFromHBitmap(
+                                                                        hIcon, 
+                                                                        System.IntPtr.Zero, 
+                                                                        System.Windows.Int32Rect.Empty,
+                                                                        System.Windows.Media.Imaging.BitmapSizeOptions.FromEmptyOptions());
+                     // 読み込んだ後はGDIハンドルと一時ビットマップを解放する
+                     DeleteObject(hIcon);
+                     bitmap.Dispose();
+                     // Resets the call button caption and disables both hook buttons, returning the
+                     // window to its pre-call state.
+                     outClass.btnCall.Content = "発信開始";
+                     outClass.btnOffFook.IsEnabled = false;
+                     outClass.btnOnFook.IsEnabled = false;
+                  });
                   // The exception is built only to carry the unexpected reply code into the log;
                   // it is never thrown.
                   logger.Error("AlohaSettingAppliへの発信に失敗しました。発信番号：" + telnum, 
@@ -152,20 +164,28 @@ namespace AlohaTellSimulator
                {
                   outClass.lblConnect.Dispatcher.Invoke(
                                    () => outClass.lblConnect.Visibility = System.Windows.Visibility.Hidden);
-                  System.IntPtr hIcon = Properties.Resources._112_RightArrowShort_Grey.ToBitmap().GetHbitmap();
-                  outClass.imgCallArrow.Source = System.Windows.Interop.Imaging.CreateBitmapSourceFromHBitmap(
-                                                                     hIcon, 
-                                                                     System.IntPtr.Zero, 
-                                                                     System.Windows.Int32Rect.Empty,
-                                                                     System.Windows.Media.Imaging.BitmapSizeOptions.FromEmptyOptions());
-                  outClass.imgOffHookArrow.Source = System.Windows.Interop.Imaging.CreateBitmapSourceFromHBitmap(
-                                                                     hIcon, 
-                                                                     System.IntPtr.Zero, 
-                                                                     System.Windows.Int32Rect.Empty,
-                                                                     System.Windows.Media.Imaging.BitmapSizeOptions.FromEmptyOptions());
-                  outClass.btnCall.Content = "発信開始";
-                  outClass.btnOffFook.IsEnabled = false;
-                  outClass.btnOnFook.IsEnabled = false;
+                  // 画面の部品はUIスレッドでしか触れないため、Dispatcher経由で戻す
+                  outClass.Dispatcher.Invoke(() =>
+                  {
+                     System.Drawing.Bitmap bitmap = Properties.Resources._112_RightArrowShort_Grey.ToBitmap();
+                     System.IntPtr hIcon = bitmap.GetHbitmap();
+                     outClass.imgCallArrow.Source = System.Windows.Interop.Imaging.CreateBitmapSourceFromHBitmap(
+                                                                        hIcon, 
+                                                                        System.IntPtr.Zero, 
+                                                                        System.Windows.Int32Rect.Empty,
+                                                                        System.Windows.Media.Imaging.BitmapSizeOptions.FromEmptyOptions());
+                     outClass.imgOffHookArrow.Source = System.Windows.Interop.Imaging.CreateBitmapSourceFromHBitmap(
+                                                                        hIcon, 
+                                                                        System.IntPtr.Zero, 
+                                                                        System.Windows.Int32Rect.Empty,
+                                                                        System.Windows.Media.Imaging.BitmapSizeOptions.FromEmptyOptions());
+                     // 読み込んだ後はGDIハンドルと一時ビットマップを解放する
+                     DeleteObject(hIcon);
+                     bitmap.Dispose();
+                     outClass.btnCall.Content = "発信開始";
+                     outClass.btnOffFook.IsEnabled = false;
+                     outClass.btnOnFook.IsEnabled = false;
+                  });
                   logger.Error("AlohaSettingAppliへのオフフック信号発信に失敗しました。", 
                                                   new System.Exception("コールバックCustomCommandIDが不正です。カスタムコマンドID:"
                                                   + serverCcid));
@@ -182,20 +202,28 @@ namespace AlohaTellSimulator
                {
                   outClass.lblConnect.Dispatcher.Invoke(
                                    () => outClass.lblConnect.Visibility = System.Windows.Visibility.Hidden);
-                  System.IntPtr hIcon = Properties.Resources._112_RightArrowShort_Grey.ToBitmap().GetHbitmap();
-                  outClass.imgCallArrow.Source = System.Windows.Interop.Imaging.CreateBitmapSourceFromHBitmap(
-                                                                     hIcon, 
-                                                                     System.IntPtr.Zero, 
-                                                                     System.Windows.Int32Rect.Empty, 
-                                                                     System.Windows.Media.Imaging.BitmapSizeOptions.FromEmptyOptions());
-                  outClass.imgOffHookArrow.Source = System.Windows.Interop.Imaging.CreateBitmapSourceFromHBitmap(
-                                                                     hIcon, 
-                                                                     System.IntPtr.Zero, 
-                                                                     System.Windows.Int32Rect.Empty, 
-                                                                     System.Windows.Media.Imaging.BitmapSizeOptions.FromEmptyOptions());
-                  outClass.btnCall.Content = "発信開始";
-                  outClass.btnOffFook.IsEnabled = false;
-                  outClass.btnOnFook.IsEnabled = false;
+                  // 画面の部品はUIスレッドでしか触れないため、Dispatcher経由で戻す
+                  outClass.Dispatcher.Invoke(() =>
+                  {
+                     System.Drawing.Bitmap bitmap = Properties.Resources._112_RightArrowShort_Grey.ToBitmap();
+                     System.IntPtr hIcon = bitmap.GetHbitmap();
+                     outClass.imgCallArrow.Source = System.Windows.Interop.Imaging.CreateBitmapSourceFromHBitmap(
+                                                                        hIcon, 
+                                                                        System.IntPtr.Zero, 
+                                                                        System.Windows.Int32Rect.Empty, 
+                                                                        System.Windows.Media.Imaging.BitmapSizeOptions.FromEmptyOptions());
+                     outClass.imgOffHookArrow.Source = System.Windows.Interop.Imaging.CreateBitmapSourceFromHBitmap(
+                                                                        hIcon, 
+                                                                        System.IntPtr.Zero, 
+                                                                        System.Windows.Int32Rect.Empty, 
+                                                                        System.Windows.Media.Imaging.BitmapSizeOptions.FromEmptyOptions());
+                     // 読み込んだ後はGDIハンドルと一時ビットマップを解放する
+                     DeleteObject(hIcon);
+                     bitmap.Dispose();
+                     outClass.btnCall.Content = "発信開始";
+                     outClass.btnOffFook.IsEnabled = false;
+                     outClass.btnOnFook.IsEnabled = false;
+                  });
                   logger.Error("AlohaSettingAppliへのオンフック信号発信に失敗しました。", 
                                                   new System.Exception("コールバックCustomCommandIDが不正です。カスタムコマンドID:" + serverCcid));
                   System.Windows.MessageBox.Show(

@@ -119,6 +119,24 @@ namespace Aloha.Tests
             Assert.Equal(99, code);
         }
 
+        [Fact]
+        public void LogCleanup_DeletesOnlyOwnOldLogs()
+        {
+            string log = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Log");
+            Directory.CreateDirectory(log);
+            string own = Path.Combine(log, "regpkey.log20260101"), other = Path.Combine(log, "other.txt");
+            foreach (string file in new[] { own, other })
+            {
+                File.WriteAllText(file, "old");
+                // Linux の Mono では更新日時を古くすると作成日時も古くなる
+                File.SetLastWriteTime(file, DateTime.Now.AddDays(-30));
+            }
+            Run("-x");
+            Assert.False(File.Exists(own));
+            Assert.True(File.Exists(other));
+            File.Delete(other);
+        }
+
         [Theory]
         [InlineData("-x")]
         [InlineData("")]

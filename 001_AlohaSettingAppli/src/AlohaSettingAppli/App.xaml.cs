@@ -69,13 +69,12 @@ namespace AlohaSettingAppli
             }
 
 
-            // logger is null if log4net setup failed, and TargetSite can be null, either of which
-            // throws here.
-            string exceptionTargetSitename = commonException.TargetSite.Name;
+            // TargetSite は無い場合があり、logger は起動前なら未取得のため、どちらも null を許す
+            string exceptionTargetSitename = commonException.TargetSite?.Name;
             string exceptionMessage = commonException.Message;
 
             string exception = string.Format("例外が{0}で発生。プログラムは終了します。エラーメッセージ：{1}", exceptionTargetSitename, exceptionMessage);
-            logger.Error(exception);
+            logger?.Error(exception);
 
             // Ends the process at once, so OnExit cleanup does not run after an unhandled
             // exception.
@@ -121,7 +120,9 @@ namespace AlohaSettingAppli
             }
             catch (Exception ex)
             {
-
+                // 初期化や掃除に失敗してもロガーは取得し、起動を続ける
+                logger = LogManager.GetLogger("Default");
+                logger.Error("ログの初期化に失敗しました。", ex);
             }
             
 
@@ -199,13 +200,14 @@ namespace AlohaSettingAppli
             try
             {
                 FileControl fileManager = new FileControl();
+                int cleanResult = fileManager.CleanOutputFiles();
 
-                if (fileManager.CleanOutputFiles() == -1)
+                if (cleanResult == -1)
                 {
                     MessageBox.Show("出力ファイルのクリーニング処理に失敗しました。","警告", MessageBoxButton.OK, MessageBoxImage.Warning);
                     logger.Error("出力ファイルのクリーニング処理に失敗しました。");
                 }
-                else if (fileManager.CleanOutputFiles() ==  1)
+                else if (cleanResult ==  1)
                 {
                     MessageBox.Show("出力ファイルのクリーニング処理に失敗しました。\r\n出力ファイル内に書式違反の記述が存在します。", "警告", MessageBoxButton.OK, MessageBoxImage.Warning);
                     logger.Error("出力ファイルのクリーニング処理に失敗しました。[書式エラー]");

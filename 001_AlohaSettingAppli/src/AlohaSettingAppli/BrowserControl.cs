@@ -291,7 +291,8 @@ namespace AlohaSettingAppli
                     psi.UseShellExecute = false;
                     psi.Arguments = "/c \"" + browserPath + " " + forwordURI + "\"";
                     logger.Info("ブラウザ連携を実行します。実行コマンド:" + psi.Arguments);
-                    Process p =  Process.Start(psi);
+                    // 起動後はプロセスの参照を残さないので破棄する
+                    Process.Start(psi)?.Dispose();
                 }
                 catch (System.Exception ex)
                 {

@@ -35,6 +35,12 @@ namespace AlohaSettingAppli
         /// </summary>
         private static readonly log4net.ILog logger = log4net.LogManager.GetLogger("Default");
 
+        /// <summary>
+        /// GDIオブジェクトの解放
+        /// </summary>
+        [System.Runtime.InteropServices.DllImport("gdi32.dll")]
+        private static extern bool DeleteObject(IntPtr hObject);
+
         #endregion
 
 
@@ -51,12 +57,16 @@ namespace AlohaSettingAppli
             var icon = Properties.Resources.AlohaPC1_PATN2_16;
             // GetHbitmap creates a GDI bitmap handle. CreateBitmapSourceFromHBitmap reads that
             // handle into a WPF image that the window uses as its icon.
-            IntPtr Hicon = icon.ToBitmap().GetHbitmap();
+            System.Drawing.Bitmap iconBitmap = icon.ToBitmap();
+            IntPtr Hicon = iconBitmap.GetHbitmap();
             this.Icon = System.Windows.Interop.Imaging.CreateBitmapSourceFromHBitmap(
                         Hicon,
                         IntPtr.Zero,
                         System.Windows.Int32Rect.Empty,
                         System.Windows.Media.Imaging.BitmapSizeOptions.FromEmptyOptions());
+            // 読み込んだ後はGDIハンドルと一時ビットマップを解放する
+            DeleteObject(Hicon);
+            iconBitmap.Dispose();
             // Checking this radio button raises rbnDefault_Checked, so the browser path box and
             // its browse button also start out disabled.
             rbnDefault.IsChecked = true;
@@ -325,7 +335,11 @@ namespace AlohaSettingAppli
                     // TEST指定
                     cbxPort1.Dispatcher.Invoke(() =>
                     {
-                        cbxPort1.SelectedIndex = R.ComList.Length + 1;
+                        cbxPort1.SelectedIndex = -1;
+                    });
+                    cbxPort1.Dispatcher.Invoke(() =>
+                    {
+                        cbxPort1.Text = "TEST";
                     });
                 }
 
@@ -406,7 +420,11 @@ namespace AlohaSettingAppli
                     // TEST指定
                     cbxPort2.Dispatcher.Invoke(() =>
                     {
-                        cbxPort2.SelectedIndex = R.ComList.Length + 1;
+                        cbxPort2.SelectedIndex = -1;
+                    });
+                    cbxPort2.Dispatcher.Invoke(() =>
+                    {
+                        cbxPort2.Text = "TEST";
                     });
                 }
 
@@ -805,6 +823,8 @@ namespace AlohaSettingAppli
                 if (FlgTest)
                 {
                     MessageBox.Show("TESTの指定が重複しています。");
+                    // 例外処理や終了処理ではない（単なる入力ミス）為設定ファイル再読込のみ
+                    AlohaCommonSetting.LoadSetting();
                     logger.Debug("接続タブOKボタン押下時処理を中断します。");
                     return;
                 }
@@ -837,6 +857,8 @@ namespace AlohaSettingAppli
                 if (FlgTest)
                 {
                     MessageBox.Show("TESTの指定が重複しています。");
+                    // 例外処理や終了処理ではない（単なる入力ミス）為設定ファイル再読込のみ
+                    AlohaCommonSetting.LoadSetting();
                     logger.Debug("接続タブOKボタン押下時処理を中断します。");
                     return;
                 }
@@ -866,6 +888,8 @@ namespace AlohaSettingAppli
                 if (FlgTest)
                 {
                     MessageBox.Show("TESTの指定が重複しています。");
+                    // 例外処理や終了処理ではない（単なる入力ミス）為設定ファイル再読込のみ
+                    AlohaCommonSetting.LoadSetting();
                     logger.Debug("接続タブOKボタン押下時処理を中断します。");
                     return;
                 }
@@ -895,6 +919,8 @@ namespace AlohaSettingAppli
                 if (FlgTest)
                 {
                     MessageBox.Show("TESTの指定が重複しています。");
+                    // 例外処理や終了処理ではない（単なる入力ミス）為設定ファイル再読込のみ
+                    AlohaCommonSetting.LoadSetting();
                     logger.Debug("接続タブOKボタン押下時処理を中断します。");
                     return;
                 }
@@ -1117,16 +1143,19 @@ namespace AlohaSettingAppli
                         if (!specifyBrowser.FullName.EndsWith(".exe", false, null))
                         {
                             MessageBox.Show("使用ブラウザが存在しません。");
+                            return;
                         }
                     }
                     else
                     {
                         MessageBox.Show("使用ブラウザが存在しません。");
+                        return;
                     }
                 }
                 catch
                 {
                     MessageBox.Show("使用ブラウザが存在しません。");
+                    return;
                 }
             }
             // URLs go through the same cleaning as file paths: the ends are trimmed and invisible

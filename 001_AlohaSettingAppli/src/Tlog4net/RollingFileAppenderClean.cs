@@ -177,8 +177,8 @@ namespace Tlog4net
             int num = appender.MaxSizeRollBackups;
 
    
-            // Every file in the log folder is considered, not only files of this appender.
-            string[] tmpLogFiles = Directory.GetFiles(Path.GetDirectoryName(fileFullPath), "*", SearchOption.TopDirectoryOnly);
+            // Only this appender's own logs (its file name plus the date) are considered.
+            string[] tmpLogFiles = Directory.GetFiles(Path.GetDirectoryName(fileFullPath), Path.GetFileName(fileFullPath) + "*", SearchOption.TopDirectoryOnly);
             DateTime cleanLimitDate;
             DateTime nowDate = DateTime.Now;
             nowDate = nowDate.AddDays(-num);

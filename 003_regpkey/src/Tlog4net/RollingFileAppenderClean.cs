@@ -222,14 +222,13 @@ namespace Tlog4net
             //出力したログファイルを何世代化保存するか
             int intBackupCount = appender.MaxSizeRollBackups;
 
-            //メインで設定されているログファイルが格納されているディレクトリないのファイル一覧を取得する
-            string[] fileNameList = System.IO.Directory.GetFiles(System.IO.Path.GetDirectoryName(logFilePath), "*", System.IO.SearchOption.TopDirectoryOnly);
+            //メインで設定されているログファイルが格納されているディレクトリ内の、このログファイル（名前＋日付）の一覧を取得する
+            string[] fileNameList = System.IO.Directory.GetFiles(System.IO.Path.GetDirectoryName(logFilePath), System.IO.Path.GetFileName(logFilePath) + "*", System.IO.SearchOption.TopDirectoryOnly);
 
             // intBackupCount日へ遡った日付を算出
             DateTime dtBackupCountDays = DateTime.Parse(DateTime.Now.AddDays(intBackupCount * -1).ToString("yyyy/MM/dd"));
             
-            // Every file at the top level of the log folder is checked, not only this appender's
-            // own logs.
+            // Only this appender's own logs are checked; other files in the folder are left alone.
             foreach (string fileName in fileNameList)
             {
                 try

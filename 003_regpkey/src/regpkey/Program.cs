@@ -52,13 +52,12 @@ namespace regpkey
 
                 // ロガー生成
                 RollingFileAppenderClean.DateClean();                         // ログファイル掃除処理(同期)
-                // If configuration or the log cleanup throws before this line, the empty catch
-                // leaves logger null and the Info call below throws NullReferenceException, ending
-                // the process without a result code.
                 logger = LogManager.GetLogger("Default");
             }
             catch
             {
+                // 初期化や掃除に失敗してもロガーは取得し、処理を続ける
+                logger = LogManager.GetLogger("Default");
             }
             logger.Info("regpkeyを起動しました。");
 

@@ -795,6 +795,8 @@ namespace AlohaSettingAppli.FormAndWindow
             {
                 StateObject state = (StateObject)ar.AsyncState;
                 int byteSize = state.workSocket.EndReceive(ar);
+                //受信は一度だけなので、受け付けたソケットを閉じる
+                state.workSocket.Close();
                 if (byteSize < 1)
                 {
                     logger.Info("ソケット受信メッセージ無し");
@@ -930,6 +932,8 @@ namespace AlohaSettingAppli.FormAndWindow
         /// <param name="connectionNum"></param>
         public void ChangeIcon(int connectionNum)
         {
+            //差し替える前のアイコンは最後に破棄する
+            System.Drawing.Icon oldIcon = notifyIcon.Icon;
             switch (connectionNum)
             {
                 case 1:
@@ -958,6 +962,7 @@ namespace AlohaSettingAppli.FormAndWindow
                     notifyIcon.Visible = true;                                   //アイコン表示
                     break;
             }
+            oldIcon?.Dispose();
         }
 
 
@@ -1204,8 +1209,9 @@ namespace AlohaSettingAppli.FormAndWindow
             {
                 //携帯用クライアントを使用するかつ出力ファイルが存在する
                 FileControl cleanOutputFiles = new FileControl();
+                int cleanResult = cleanOutputFiles.CleanOutputFiles();
 
-                if (cleanOutputFiles.CleanOutputFiles() == -1)
+                if (cleanResult == -1)
                 {
                     isShownMessage = true;
                     System.Windows.Forms.MessageBox.Show(this, "出力ファイルのクリーニング処理に失敗しました。", "警告",
@@ -1213,7 +1219,7 @@ namespace AlohaSettingAppli.FormAndWindow
                     isShownMessage = false;
                     logger.Error("出力ファイルのクリーニング処理に失敗しました。");
                 }
-                else if (cleanOutputFiles.CleanOutputFiles() == 1)
+                else if (cleanResult == 1)
                 {
                     isShownMessage = true;
                     System.Windows.Forms.MessageBox.Show("出力ファイルのクリーニング処理に失敗しました。\r\n出力ファイル内に書式違反の記述が存在します。", "警告",
@@ -2963,6 +2969,8 @@ namespace AlohaSettingAppli.FormAndWindow
                 logger.Debug("シミュレーター用チャンネル設定処理を開始します。");
                 NetNamedPipeBinding simPipeBinding = new NetNamedPipeBinding(NetNamedPipeSecurityMode.None);
                 CallbackSim callback = new CallbackSim();
+                //前のチャンネルを破棄してから作り直す
+                (host as ICommunicationObject)?.Abort();
                 host = DuplexChannelFactory<IHostSim>.CreateChannel(new InstanceContext(callback), simPipeBinding, new EndpointAddress("net.pipe://localhost/wcfInterProcessCommunicationForAlohaSim"));
                 host.SendHost(R.CustomCommandID.TestSetUp);
                 logger.Debug("シミュレーター用チャンネル設定処理を終了します。");
@@ -2986,6 +2994,8 @@ namespace AlohaSettingAppli.FormAndWindow
                 //デリゲートがあった時だけ出発できるように
                 NetNamedPipeBinding simPipeBinding = new NetNamedPipeBinding(NetNamedPipeSecurityMode.None);
                 CallbackSim callback = new CallbackSim();
+                //前のチャンネルを破棄してから作り直す
+                (host as ICommunicationObject)?.Abort();
                 host = DuplexChannelFactory<IHostSim>.CreateChannel(new InstanceContext(callback), simPipeBinding, new EndpointAddress("net.pipe://localhost/wcfInterProcessCommunicationForAlohaSim"));
                 host.SendHost(R.CustomCommandID.TestDisConnect);
                 return true;
@@ -3009,6 +3019,7 @@ namespace AlohaSettingAppli.FormAndWindow
                     //デリゲートがあった時だけ出発できるように
                     NetNamedPipeBinding simPipeBinding = new NetNamedPipeBinding(NetNamedPipeSecurityMode.None);
                     CallbackSim callback = new CallbackSim();
+                    (host as ICommunicationObject)?.Abort();
                     host = DuplexChannelFactory<IHostSim>.CreateChannel(new InstanceContext(callback), simPipeBinding, new EndpointAddress("net.pipe://localhost/wcfInterProcessCommunicationForAlohaSim"));
                     host.SendHost(R.CustomCommandID.TestDisConnect);
                 }
