@@ -24,12 +24,6 @@ namespace AlohaTellSimulator
       private MainWindow outClass;
 
       /// <summary>
-      /// GDIオブジェクトの解放
-      /// </summary>
-      [System.Runtime.InteropServices.DllImport("gdi32.dll")]
-      private static extern bool DeleteObject(System.IntPtr hObject);
-
-      /// <summary>
       /// The window must not be null; every handled reply reaches it through outClass.
       /// </summary>
       public Callback(MainWindow outer)
@@ -105,22 +99,8 @@ namespace AlohaTellSimulator
                   // 画面の部品はUIスレッドでしか触れないため、Dispatcher経由で戻す
                   outClass.Dispatcher.Invoke(() =>
                   {
-                     // One bitmap handle is shared by both arrows, so both show the same grey image.
-                     System.Drawing.Bitmap bitmap = Properties.Resources._112_RightArrowShort_Grey.ToBitmap();
-                     System.IntPtr hIcon = bitmap.GetHbitmap();
-                     outClass.imgCallArrow.Source = System.Windows.Interop.Imaging.CreateBitmapSourceFromHBitmap(
-                                                                        hIcon, 
-                                                                        System.IntPtr.Zero, 
-                                                                        System.Windows.Int32Rect.Empty, 
-                                                                        System.Windows.Media.Imaging.BitmapSizeOptions.FromEmptyOptions());
-                     outClass.imgOffHookArrow.Source = System.Windows.Interop.Imaging.CreateBitmapSourceFromHBitmap(
-                                                                        hIcon, 
-                                                                        System.IntPtr.Zero, 
-                                                                        System.Windows.Int32Rect.Empty,
-                                                                        System.Windows.Media.Imaging.BitmapSizeOptions.FromEmptyOptions());
-                     // 読み込んだ後はGDIハンドルと一時ビットマップを解放する
-                     DeleteObject(hIcon);
-                     bitmap.Dispose();
+                     // Both arrows share one grey image.
+                     outClass.imgCallArrow.Source = outClass.imgOffHookArrow.Source = MainWindow.GreyArrow();
                      // Resets the call button caption and disables both hook buttons, returning the
                      // window to its pre-call state.
                      outClass.btnCall.Content = "発信開始";
@@ -167,21 +147,8 @@ namespace AlohaTellSimulator
                   // 画面の部品はUIスレッドでしか触れないため、Dispatcher経由で戻す
                   outClass.Dispatcher.Invoke(() =>
                   {
-                     System.Drawing.Bitmap bitmap = Properties.Resources._112_RightArrowShort_Grey.ToBitmap();
-                     System.IntPtr hIcon = bitmap.GetHbitmap();
-                     outClass.imgCallArrow.Source = System.Windows.Interop.Imaging.CreateBitmapSourceFromHBitmap(
-                                                                        hIcon, 
-                                                                        System.IntPtr.Zero, 
-                                                                        System.Windows.Int32Rect.Empty,
-                                                                        System.Windows.Media.Imaging.BitmapSizeOptions.FromEmptyOptions());
-                     outClass.imgOffHookArrow.Source = System.Windows.Interop.Imaging.CreateBitmapSourceFromHBitmap(
-                                                                        hIcon, 
-                                                                        System.IntPtr.Zero, 
-                                                                        System.Windows.Int32Rect.Empty,
-                                                                        System.Windows.Media.Imaging.BitmapSizeOptions.FromEmptyOptions());
-                     // 読み込んだ後はGDIハンドルと一時ビットマップを解放する
-                     DeleteObject(hIcon);
-                     bitmap.Dispose();
+                     // Both arrows share one grey image.
+                     outClass.imgCallArrow.Source = outClass.imgOffHookArrow.Source = MainWindow.GreyArrow();
                      outClass.btnCall.Content = "発信開始";
                      outClass.btnOffFook.IsEnabled = false;
                      outClass.btnOnFook.IsEnabled = false;
@@ -205,21 +172,8 @@ namespace AlohaTellSimulator
                   // 画面の部品はUIスレッドでしか触れないため、Dispatcher経由で戻す
                   outClass.Dispatcher.Invoke(() =>
                   {
-                     System.Drawing.Bitmap bitmap = Properties.Resources._112_RightArrowShort_Grey.ToBitmap();
-                     System.IntPtr hIcon = bitmap.GetHbitmap();
-                     outClass.imgCallArrow.Source = System.Windows.Interop.Imaging.CreateBitmapSourceFromHBitmap(
-                                                                        hIcon, 
-                                                                        System.IntPtr.Zero, 
-                                                                        System.Windows.Int32Rect.Empty, 
-                                                                        System.Windows.Media.Imaging.BitmapSizeOptions.FromEmptyOptions());
-                     outClass.imgOffHookArrow.Source = System.Windows.Interop.Imaging.CreateBitmapSourceFromHBitmap(
-                                                                        hIcon, 
-                                                                        System.IntPtr.Zero, 
-                                                                        System.Windows.Int32Rect.Empty, 
-                                                                        System.Windows.Media.Imaging.BitmapSizeOptions.FromEmptyOptions());
-                     // 読み込んだ後はGDIハンドルと一時ビットマップを解放する
-                     DeleteObject(hIcon);
-                     bitmap.Dispose();
+                     // Both arrows share one grey image.
+                     outClass.imgCallArrow.Source = outClass.imgOffHookArrow.Source = MainWindow.GreyArrow();
                      outClass.btnCall.Content = "発信開始";
                      outClass.btnOffFook.IsEnabled = false;
                      outClass.btnOnFook.IsEnabled = false;

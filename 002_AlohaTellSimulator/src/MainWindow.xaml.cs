@@ -145,11 +145,22 @@ namespace AlohaTellSimulator
          }
       }
 
-      private static BitmapSource GreyArrow()
+      [System.Runtime.InteropServices.DllImport("gdi32.dll")]
+      private static extern bool DeleteObject(IntPtr hObject);
+
+      /// <summary>
+      /// 灰色の矢印画像を作る（UIスレッドで呼ぶ。GDIハンドルと一時ビットマップは解放する）
+      /// </summary>
+      internal static BitmapSource GreyArrow()
       {
-         return Imaging.CreateBitmapSourceFromHBitmap(
-                           Properties.Resources._112_RightArrowShort_Grey.ToBitmap().GetHbitmap(),
-                           IntPtr.Zero, Int32Rect.Empty, BitmapSizeOptions.FromEmptyOptions());
+         using (System.Drawing.Bitmap bitmap = Properties.Resources._112_RightArrowShort_Grey.ToBitmap())
+         {
+            IntPtr hBitmap = bitmap.GetHbitmap();
+            BitmapSource source = Imaging.CreateBitmapSourceFromHBitmap(
+                              hBitmap, IntPtr.Zero, Int32Rect.Empty, BitmapSizeOptions.FromEmptyOptions());
+            DeleteObject(hBitmap);
+            return source;
+         }
       }
    }
 }
